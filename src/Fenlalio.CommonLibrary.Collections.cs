@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Fenlalio.CommonLibrary.Collections
+{
+    public class CustomListDataContract<T> : List<T>
+    {
+    }
+}

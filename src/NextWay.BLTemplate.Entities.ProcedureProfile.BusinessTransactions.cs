@@ -1,0 +1,55 @@
+using System;
+using Fenlalio.CommonLibrary.BusinessTransactions;
+using NextWay.Entities.Marketplace.ProcedureProfile;
+using NextWay.Entities.Marketplace.Tendering;
+using NextWay.ProcurementProcedureProfile.Engine.Entities;
+using NextWay.ProcurementProcedureProfile.MetaModel;
+
+namespace NextWay.BLTemplate.Entities.ProcedureProfile.BusinessTransactions
+{
+    /// <summary>
+    /// Applies the step's action to a document through its procedure profile and persists the document.
+    /// </summary>
+    public class CommitDocumentInstanceChangeBusinessTransaction : IDisposable
+    {
+        public CommitDocumentInstanceChangeBusinessTransaction(BusinessTransaction calledBy)
+        {
+            this.CalledBy = calledBy;
+        }
+
+        public BusinessTransaction CalledBy { get; private set; }
+        public CommitDocumentInstanceChangeBusinessTransactionInput Input { get; set; }
+        public CommitDocumentInstanceChangeBusinessTransactionOutput Output { get; private set; }
+
+        public void Execute()
+        {
+            this.Output = new CommitDocumentInstanceChangeBusinessTransactionOutput();
+            try
+            {
+                ActionNameEnum action = (ActionNameEnum)Enum.Parse(typeof(ActionNameEnum), this.Input.CurrentStep.ExecutedActionName);
+                ProcedureProfileHelper.ChangeDocumentAccordingToAction(this.Input.CurrentStep.ProcedureProfile, this.Input.Document, action);
+                this.Input.Document.Persist();
+            }
+            catch (Exception ex)
+            {
+                this.Output.ErrorMessage = ex.Message;
+            }
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public class CommitDocumentInstanceChangeBusinessTransactionInput
+    {
+        public StepMetaData CurrentStep { get; set; }
+        public ProfileDocument Document { get; set; }
+        public DateTime ChangeEffectiveDate { get; set; }
+    }
+
+    public class CommitDocumentInstanceChangeBusinessTransactionOutput
+    {
+        public string ErrorMessage { get; set; }
+    }
+}
