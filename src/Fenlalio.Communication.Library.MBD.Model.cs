@@ -75,7 +75,10 @@ namespace Fenlalio.Communication.Library.MBD.Model
         public CountryType COUNTRY { get; set; }
     }
 
-    public class CountryType
+    /// <summary>
+    /// A value of a code list: its code and, where given, its name and the list it comes from.
+    /// </summary>
+    public abstract class CodeListValueType
     {
         [XmlAttribute] public string code { get; set; }
         [XmlAttribute] public string name { get; set; }
@@ -83,28 +86,20 @@ namespace Fenlalio.Communication.Library.MBD.Model
         [XmlAttribute] public string listVersionID { get; set; }
     }
 
-    public class StatesType
+    public class CountryType : CodeListValueType
     {
-        [XmlAttribute] public string code { get; set; }
-        [XmlAttribute] public string name { get; set; }
-        [XmlAttribute] public string listURI { get; set; }
-        [XmlAttribute] public string listVersionID { get; set; }
     }
 
-    public class ProcedureTypeType
+    public class StatesType : CodeListValueType
     {
-        [XmlAttribute] public string code { get; set; }
-        [XmlAttribute] public string name { get; set; }
-        [XmlAttribute] public string listURI { get; set; }
-        [XmlAttribute] public string listVersionID { get; set; }
     }
 
-    public class ContractingTypesType
+    public class ProcedureTypeType : CodeListValueType
     {
-        [XmlAttribute] public string code { get; set; }
-        [XmlAttribute] public string name { get; set; }
-        [XmlAttribute] public string listURI { get; set; }
-        [XmlAttribute] public string listVersionID { get; set; }
+    }
+
+    public class ContractingTypesType : CodeListValueType
+    {
     }
 
     public class DetailPublicationType
