@@ -3,7 +3,6 @@ using Fenlalio.CommonLibrary.BusinessTransactions;
 using NextWay.Entities.Marketplace.ProcedureProfile;
 using NextWay.Entities.Marketplace.Tendering;
 using NextWay.ProcurementProcedureProfile.Engine.Entities;
-using NextWay.ProcurementProcedureProfile.MetaModel;
 
 namespace NextWay.BLTemplate.Entities.ProcedureProfile.BusinessTransactions
 {
@@ -26,8 +25,7 @@ namespace NextWay.BLTemplate.Entities.ProcedureProfile.BusinessTransactions
             this.Output = new CommitDocumentInstanceChangeBusinessTransactionOutput();
             try
             {
-                ActionNameEnum action = (ActionNameEnum)Enum.Parse(typeof(ActionNameEnum), this.Input.CurrentStep.ExecutedActionName);
-                ProcedureProfileHelper.ChangeDocumentAccordingToAction(this.Input.CurrentStep.ProcedureProfile, this.Input.Document, action);
+                ProcedureProfileHelper.ChangeDocumentAccordingToStep(this.Input.CurrentStep, this.Input.Document);
                 this.Input.Document.Persist();
             }
             catch (Exception ex)

@@ -3,7 +3,6 @@ using Fenlalio.CommonLibrary.BusinessTransactions;
 using NextWay.Entities.Marketplace.ProcedureProfile;
 using NextWay.Entities.Marketplace.Tendering;
 using NextWay.ProcurementProcedureProfile.Engine.Entities;
-using NextWay.ProcurementProcedureProfile.MetaModel;
 
 namespace NextWay.ContractsManagement.Entities.Tendering.BusinessTransactions
 {
@@ -23,11 +22,9 @@ namespace NextWay.ContractsManagement.Entities.Tendering.BusinessTransactions
         public void Execute()
         {
             ProcurementContract contract = this.Input.Contract;
-            ProcedureProfileInstance ppi = this.Input.CurrentStep.ProcedureProfile;
-            ActionNameEnum action = (ActionNameEnum)Enum.Parse(typeof(ActionNameEnum), this.Input.CurrentStep.ExecutedActionName);
 
-            ProcedureProfileHelper.ChangeDocumentAccordingToAction(ppi, contract, action);
-            contract.BaseState = ProcedureProfileHelper.GetBaseState<ProcurementContractStateEnum>(contract.ProfileDocUniqueName, contract.State, ppi);
+            ProcedureProfileHelper.ChangeDocumentAccordingToStep(this.Input.CurrentStep, contract);
+            contract.BaseState = ProcedureProfileHelper.GetBaseState<ProcurementContractStateEnum>(contract.ProfileDocUniqueName, contract.State, this.Input.CurrentStep.ProcedureProfile);
             contract.Persist();
         }
 

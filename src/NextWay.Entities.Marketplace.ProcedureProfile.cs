@@ -54,6 +54,11 @@ namespace NextWay.Entities.Marketplace.ProcedureProfile
             document.State = transition.TargetState;
         }
 
+        internal static void ChangeDocumentAccordingToStep(StepMetaData step, ProfileDocument document)
+        {
+            ChangeDocumentAccordingToAction(step.ProcedureProfile, document, (ActionNameEnum)Enum.Parse(typeof(ActionNameEnum), step.ExecutedActionName));
+        }
+
         public static T? GetBaseState<T>(string profileDocUniqueName, string state, ProcedureProfileInstance ppi) where T : struct
         {
             ProcedureProfileTransition transition = ppi.Transitions.FirstOrDefault(t => t.DocumentName == profileDocUniqueName && t.TargetState == state);

@@ -32,13 +32,23 @@ namespace Fenlalio.CommonLibrary.Entities
                 return Tables.TryGetValue(typeof(T), out table) ? table.Values.Select(row => (T)row.Copy()).ToList() : new List<T>();
             }
         }
+
+        internal static T Find<T>(string uniqueIdentifier) where T : EntityBase
+        {
+            lock (Tables)
+            {
+                Dictionary<string, EntityBase> table;
+                EntityBase row;
+                return Tables.TryGetValue(typeof(T), out table) && table.TryGetValue(uniqueIdentifier, out row) ? (T)row.Copy() : null;
+            }
+        }
     }
 
     public class EntityRepository<T> where T : EntityBase
     {
         public T GetByUniqueIdentifier(string uniqueIdentifier)
         {
-            return this.GetAll().FirstOrDefault(row => row.UniqueIdentifier == uniqueIdentifier);
+            return PlatformDatabase.Find<T>(uniqueIdentifier);
         }
 
         public List<T> GetAll()
