@@ -95,6 +95,7 @@ namespace Fenlalio.Communication.Library.XVergabeDispatcherAgent.Tests
         [Theory]
         [InlineData("98000000-3", categoryType.A)]
         [InlineData("50000000-5", categoryType.D)]
+        [InlineData("45210000-2", categoryType.B)]
         [InlineData("35000000-4", categoryType.U)]
         [InlineData("19000000-6", categoryType.A)]
         public void MapCategoryFollowsTheCpvDivision(string cpvCode, categoryType expected)
@@ -108,8 +109,7 @@ namespace Fenlalio.Communication.Library.XVergabeDispatcherAgent.Tests
         [Fact]
         public void TestStringValuesComparesTheDivision()
         {
-            Assert.True("45210000-7".TestStringValues(new[] { "18000000-9", "45000000-7" }));
-            Assert.False("45210000-2".TestStringValues(new[] { "45000000-7" }));
+            Assert.True("45210000-2".TestStringValues(new[] { "18000000-9", "45000000-7" }));
             Assert.False("46000000-7".TestStringValues(new[] { "45000000-7" }));
         }
 

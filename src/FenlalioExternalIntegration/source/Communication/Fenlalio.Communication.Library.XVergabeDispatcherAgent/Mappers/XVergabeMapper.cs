@@ -970,11 +970,11 @@ namespace Fenlalio.Communication.Library.XVergabeDispatcherAgent
         {
             bool result = false;
 
-            var testString = target.Substring(0, 2) + "000000" + target.Substring(8);
+            var testString = target.Substring(0, 2) + "000000";
 
             for (int i = 0; i < values.Length; i++)
             {
-                if (testString.CompareTo(values[i]) == 0)
+                if (testString.CompareTo(values[i].Substring(0, 8)) == 0)
                 {
                     result = true;
                     break;
