@@ -280,7 +280,7 @@ namespace Fenlalio.Communication.Library.XVergabeDispatcherAgent
             return XVergabeMapper.CreateExecutionInformation();
         }
 
-        public static DetailPublicationType MapDetailPublication(BuyerDossier dossier, ProcedureRequest request, string contactNoticeUID)
+        public static DetailPublicationType MapDetailPublication(BuyerDossier dossier, ProcedureRequest request, string contractNoticeUID)
         {
             if (string.IsNullOrEmpty(ConfigurationManager.AppSettings["XVergabeProviderID"]))
             {
@@ -300,7 +300,7 @@ namespace Fenlalio.Communication.Library.XVergabeDispatcherAgent
             return XVergabeMapper.CreateDetailPublication(
                 providerID: string.Format(ConfigurationManager.AppSettings["XVergabeProviderID"], GetContractingAuthorityAbreviatedName(dossier)),
                 procedureID: request.UniqueIdentifier,
-                deeplinkURI: string.Format(ConfigurationManager.AppSettings["XVergabeContractNoticeURL"], contactNoticeUID));
+                deeplinkURI: string.Format(ConfigurationManager.AppSettings["XVergabeContractNoticeURL"], contractNoticeUID));
         }
 
         public static procedureScopeType MapProcedureScope(BuyerDossier dossier)
