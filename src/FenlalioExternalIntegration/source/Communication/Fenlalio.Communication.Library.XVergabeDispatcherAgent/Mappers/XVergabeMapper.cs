@@ -741,27 +741,27 @@ namespace Fenlalio.Communication.Library.XVergabeDispatcherAgent
 
         public static ContractingTypesType CreateContractingType(string code, string name = null, string listURI = null, string listVersionID = null)
         {
-            var contractTypeof = new ContractingTypesType()
+            var contractingType = new ContractingTypesType()
             {
                 code = code
             };
 
             if (!string.IsNullOrEmpty(name))
             {
-                contractTypeof.name = name;
+                contractingType.name = name;
             }
 
             if (!string.IsNullOrEmpty(listURI))
             {
-                contractTypeof.listURI = listURI;
+                contractingType.listURI = listURI;
             }
 
             if (!string.IsNullOrEmpty(listVersionID))
             {
-                contractTypeof.listVersionID = listVersionID;
+                contractingType.listVersionID = listVersionID;
             }
 
-            return contractTypeof;
+            return contractingType;
         }
 
         public static ContactType CreateContact(string name, string email = null, string phone = null, string fax = null, AddressType address = null)
